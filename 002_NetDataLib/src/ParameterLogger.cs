@@ -148,7 +148,7 @@ namespace NetDataLib
             public double MaxIntervalBetweenUpdates { get { return maxIntervalMs; } }
 
             [System.ComponentModel.Category("Statistics")]
-            public double MeanIntervalBetweenUpdates { get { if (updates == 0) return 0.0; return (lastParameterChange - firstParameterChange).TotalMilliseconds / updates; } }
+            public double MeanIntervalBetweenUpdates { get { if (updates < 2) return 0.0; return (lastParameterChange - firstParameterChange).TotalMilliseconds / (updates - 1); } }
 
             private static System.ComponentModel.BindingList<String> changes = new System.ComponentModel.BindingList<string>();
             private bool loggingEnabled = true;

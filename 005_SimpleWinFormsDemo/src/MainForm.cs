@@ -25,7 +25,7 @@ namespace SimpleWinFormsDemo
         private LogView logView;
         private Version version;
         private ThreadedManikinController thmc;
-        Dictionary<MusbModel.MusbDeviceId, System.Windows.Forms.Label> MusbStatusLabels = new Dictionary<MusbModel.MusbDeviceId, System.Windows.Forms.Label>();
+        Dictionary<MusbDeviceId, System.Windows.Forms.Label> MusbStatusLabels = new Dictionary<MusbDeviceId, System.Windows.Forms.Label>();
         private int nrOfZeroes = 0;
         private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -40,11 +40,11 @@ namespace SimpleWinFormsDemo
             // be filled after it.
             InitializeComponent();
             // Only these five device ids get a label; updateDeviceTexts skips any other id.
-            MusbStatusLabels.Add(MusbModel.MusbDeviceId.OuterTracker, lStatusInfo1);
-            MusbStatusLabels.Add(MusbModel.MusbDeviceId.MiddleTracker, lStatusInfo2);
-            MusbStatusLabels.Add(MusbModel.MusbDeviceId.InnerTracker, lStatusInfo3);
-            MusbStatusLabels.Add(MusbModel.MusbDeviceId.SingleTracker, lStatusInfo4);
-            MusbStatusLabels.Add(MusbModel.MusbDeviceId.PressureDevice, lStatusInfo5);
+            MusbStatusLabels.Add(MusbDeviceId.OUTER, lStatusInfo1);
+            MusbStatusLabels.Add(MusbDeviceId.MIDDLE, lStatusInfo2);
+            MusbStatusLabels.Add(MusbDeviceId.INNER, lStatusInfo3);
+            MusbStatusLabels.Add(MusbDeviceId.SINGLE, lStatusInfo4);
+            MusbStatusLabels.Add(MusbDeviceId.PRESSURE, lStatusInfo5);
 
             version = Assembly.GetEntryAssembly().GetName().Version;
             Text = "Tracker Server, version: " + version.ToString();
@@ -418,7 +418,7 @@ namespace SimpleWinFormsDemo
         /// </summary>
         private void timerZalrevelTick_Tick(object sender, EventArgs e)
         {
-            thmc.checkZalrevelTick(updateZalrevelTick);
+            thmc.checkLaerdalTick(updateZalrevelTick);
             thmc.checkConnection(checkConnectionCallBack);
         }
 
