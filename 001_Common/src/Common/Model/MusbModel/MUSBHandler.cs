@@ -63,16 +63,12 @@ namespace Common.Model.MusbModel
             }
         }
 
+        /// <summary>
+        /// Every device is present and valid; the pressure device is excused while ignored.
+        /// </summary>
         public bool isMusbDevicesSetup()
         {
-            foreach (MusbDeviceId id in Enum.GetValues(typeof(MusbDeviceId)))
-            {
-                if (!isDeviceReady(id))
-                {
-                    return false;
-                }
-            }
-            return true;
+            return getMusbDeviceStatusString() == LLEAPComConstants.AppStatusOk;
         }
 
         /// <summary>
