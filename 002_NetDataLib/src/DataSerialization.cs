@@ -172,7 +172,33 @@ namespace NetDataLib
         }
 
 
-        private static System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        private static System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new PacketTypeBinder() };
+
+        /// <summary>
+        /// Lets the binary formatter build only this library's types and the plain system types
+        /// and generic collections they hold, so received bytes cannot name any other type.
+        /// </summary>
+        private sealed class PacketTypeBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                    throw new System.Runtime.Serialization.SerializationException("Type not allowed in received data: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType)
+                    return (type.Namespace == "System.Collections.Generic" || type.GetGenericTypeDefinition() == typeof(Nullable<>))
+                        && type.Assembly == typeof(object).Assembly && Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
+                return type.Assembly == typeof(DataSerialization).Assembly || type.IsPrimitive || type.IsEnum
+                    || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid);
+            }
+        }
         private static Serialization.DataPacketFormatter dataPacketFormatter = new Serialization.DataPacketFormatter();
         private static XmlSerializer mXmlAliveDataFormatter = new XmlSerializer(typeof(AliveData));
         private static XmlSerializer mXmlDataPacketFormatter = new XmlSerializer(typeof(DataPacket));

@@ -104,18 +104,25 @@ namespace NetDataLib
             {
                 lock (pingOperations)
                 {
+                    // A reply that came after the previous round's wait must not end this round's wait.
+                    waiter.Reset();
                     foreach (PingOperation pingOperation in this.pingOperations)
                     {
+                        System.Net.NetworkInformation.Ping pingSender = null;
                         try
                         {
-                            System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
+                            pingSender = new System.Net.NetworkInformation.Ping();
                             pingSender.PingCompleted += new System.Net.NetworkInformation.PingCompletedEventHandler(PingCompletedCallback);
                             pingSender.SendAsync(pingOperation.mHost, mPingTimeout, pingOperation);
                         }
                         catch (Exception e)
                         {
                             ClientWarningManager.get().reportException(e, "Ping exception");
+                            if (pingSender != null)
+                                pingSender.Dispose();
+                            pingOperation.mPreviousPing = pingOperation.mPing;
                             pingOperation.mPing = mPingTimeout;
+                            pingOperation.mAccumulatedPing = pingOperation.mPreviousPing + pingOperation.mPing;
                             pingOperation.mPingDone = true;
                         }
                     }
@@ -138,7 +145,10 @@ namespace NetDataLib
                 }
             }
 
-            pingOperations.Sort(mPingOperationComparer);
+            lock (pingOperations)
+            {
+                pingOperations.Sort(mPingOperationComparer);
+            }
             mPingDone = true;
         }
 
@@ -153,8 +163,9 @@ namespace NetDataLib
                 if (reply != null && reply.Status == System.Net.NetworkInformation.IPStatus.Success)
                 {
                     operation.mPing = (int)reply.RoundtripTime;
-                    operation.mAccumulatedPing = operation.mPreviousPing + operation.mPing;
                 }
+                // A timeout counts as mPingTimeout, so a host that never replies sorts last.
+                operation.mAccumulatedPing = operation.mPreviousPing + operation.mPing;
 
                 int numPingsDone = 0;
                 foreach (PingOperation pingOperation in this.pingOperations)

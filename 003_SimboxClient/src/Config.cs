@@ -232,22 +232,22 @@ namespace Simbox.Client
 					// The key name gives the full "HKEY_LOCAL_MACHINE\..." path that
 					// Registry.GetValue expects. If the key is missing, OpenSubKey returns null
 					// and .Name throws, so the catch falls back to the path below.
-					folder =
-						(string)Registry.GetValue(
-							Registry.LocalMachine.OpenSubKey(
-								"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders").Name,
-								"Common Documents", "");
+					using (RegistryKey shellFolders = Registry.LocalMachine.OpenSubKey(
+						"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders"))
+						folder =
+							(string)Registry.GetValue(
+								shellFolders.Name,
+									"Common Documents", "");
 
-					folder = Path.Combine(Path.Combine(Path.Combine(folder, "Zalrevel Medical"), productname),
-					    eScenariosFolder);
+					if (!String.IsNullOrEmpty(folder))
+						folder = Path.Combine(Path.Combine(Path.Combine(folder, "Zalrevel Medical"), productname),
+						    eScenariosFolder);
 				}
 				catch
 				{
 				}
 
-				// GetValue returns null when the value is absent, but Path.Combine above would
-				// already throw in that case, so the empty default "" is the usual trigger for
-				// this fallback.
+				// A missing key or value leaves the folder empty.
 				if (folder == null || folder == "")
 				{
 					folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), @"SimSW" + "\\" + @"userdata" + "\\" + eScenariosFolder + "\\");

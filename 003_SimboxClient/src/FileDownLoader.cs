@@ -77,11 +77,12 @@ namespace Simbox.Client
 						request.ContentLength = task.sendStream.Length;
 						// The body is written synchronously before the response is awaited, so the
 						// Timeout does not cover sending it.
-						request.GetRequestStream().Write(task.sendStream.GetBuffer(), 0, (int)task.sendStream.Length);
+						using (Stream requestStream = request.GetRequestStream())
+							requestStream.Write(task.sendStream.GetBuffer(), 0, (int)task.sendStream.Length);
 					}
 
-					// The timeout covers only the wait for response headers. The wait is
-					// registered to run once, and reading the body has no timeout.
+					// The timeout covers the wait for response headers here, and the wait for each
+					// read of the body in ResponseCallback and ReadCallback.
 					ThreadPool.RegisterWaitForSingleObject(
 						request.BeginGetResponse(ResponseCallback, this).AsyncWaitHandle,
 						TimeoutCallback, // If async operation times out, this function is called
@@ -146,7 +147,9 @@ namespace Simbox.Client
 					content = new byte[8192];
 					contentPos = 0;
 					received = new MemoryStream();
-					responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this);
+					ThreadPool.RegisterWaitForSingleObject(
+						responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this).AsyncWaitHandle,
+						TimeoutCallback, request, Timeout, true);
 				}
 				catch (Exception e)
 				{
@@ -170,7 +173,9 @@ namespace Simbox.Client
 						// Keep reading
 						received.Write(content, 0, count);
 						contentPos += count;
-						responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this);
+						ThreadPool.RegisterWaitForSingleObject(
+							responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this).AsyncWaitHandle,
+							TimeoutCallback, request, Timeout, true);
 					}
 					else
 					{
@@ -181,12 +186,11 @@ namespace Simbox.Client
 						response.Close();
 						request = null;
 
-						// With an unknown length (-1), contentPos never equals it, so every
-						// non-empty download of unknown length is reported as LostBytes.
-						if (contentPos != contentLength)
+						// With an unknown length (-1), the end of the stream ends the download.
+						if (contentLength >= 0 && contentPos != contentLength)
 						{
 							// If Abort or a timeout has already set callback to null, this call
-							// throws NullReferenceException, and the catch then does nothing
+							// throws NullReferenceException, and the catch then reports nothing
 							// because callback is null.
 							callback(state, Result.LostBytes, new ApplicationException(String.Format("Could only download {0} bytes out of {1}", contentPos, contentLength)), null, null, 0);
 						}
@@ -199,6 +203,8 @@ namespace Simbox.Client
 				}
 				catch (Exception e)
 				{
+					if (response != null)
+						response.Close();
 					SendExceptionCallback(e, String.Format("Download of file '{0}' failed", task.url));
 				}
 			}
@@ -235,6 +241,7 @@ namespace Simbox.Client
 							re.GetResponseStream().CopyTo(body);
 							content = body.ToArray();
 						}
+						re.Close();
 					}
 				}
 				callback(state, Result.Exception, new ApplicationException(message, e), content, contentType, code);

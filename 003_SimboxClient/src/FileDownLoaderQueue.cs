@@ -102,7 +102,7 @@ namespace Simbox.Client
 		public bool GetProgress(out int taskIndex, out string currentTaskName)
 		{
 			taskIndex = currentTaskIndex;
-			if (currentTaskIndex == tasks.Count)
+			if (currentTaskIndex >= tasks.Count)
 			{
 				currentTaskName = "";
 				return true;
@@ -117,7 +117,7 @@ namespace Simbox.Client
 		/// <returns>all task results or null if not finished</returns>
 		public List<DownloadResult> GetResults()
 		{
-			return currentTaskIndex == tasks.Count ? results : null;
+			return currentTaskIndex >= tasks.Count ? results : null;
 		}
 
 		/// <summary>
@@ -194,8 +194,10 @@ namespace Simbox.Client
 				
 				// The next task starts from inside this callback, on the thread of the completed
 				// download.
+				// An Abort that ran during this callback has already moved the index to the end,
+				// so the increment can pass it.
 				++currentTaskIndex;
-				if (currentTaskIndex == tasks.Count)
+				if (currentTaskIndex >= tasks.Count)
 				{
 					// We're done
 					fileDownloader = null;
@@ -211,9 +213,7 @@ namespace Simbox.Client
 		{
 			if (Config.TraceWebRequests)
 			{
-				// "hh" is a 12-hour clock and there is no AM/PM marker, so trace files from
-				// morning and afternoon can collide.
-				string datetime = DateTime.Now.ToUniversalTime().ToString("yyyyMMdd-hhmmss-fff");
+				string datetime = DateTime.Now.ToUniversalTime().ToString("yyyyMMdd-HHmmss-fff");
 				String responseDirectory = Path.Combine(Path.GetTempPath(), "simbox");
 				if (!Directory.Exists(responseDirectory))
 					Directory.CreateDirectory(responseDirectory);

@@ -298,7 +298,6 @@ namespace SimpleWinFormsDemo
             base.OnClosing(e);
 
             logView.doClose(e);
-            this.Dispose();
         }
 
         #endregion

@@ -38,7 +38,7 @@ namespace Common.Controller
             {
                 MessageBox.Show(Common.Properties.Resources.ObtainedConnectionButWrongServer,
                     Common.Properties.Resources.ProgramName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            
+                Disconnect();
                 return false;
             }
             return true;
@@ -101,7 +101,7 @@ namespace Common.Controller
             }
             
             // Connecting is not enough: the server must also report at least one client, otherwise
-            // login fails after the timers are already running.
+            // the connection is dropped and login fails.
             return CheckConnection();
         }
         

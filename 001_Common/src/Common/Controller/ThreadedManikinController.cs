@@ -76,6 +76,7 @@ namespace Common.Controller
                 Musbh.updateSimManDeviceData(simManDevices);
                 Musbh.updateFromSimManDevices(simManDevices);
             }
+            cmd.executeCallBack(true);
         }
 
         private void doUpdateServerData(TSCommand cmd){
@@ -171,10 +172,10 @@ namespace Common.Controller
                     }
                 }
                 if (connectedUdvs){
-                    isSetup = true;
                     // Init runs only after UDVs and event handles are present, since the devices
                     // read values through ManiCom.
                     InitSimManDevices();
+                    isSetup = true;
                     retstr = "Manikin setup ok!";
                     Logger.Instance().info("Done setup tracker server!");
                 }
@@ -340,51 +341,58 @@ namespace Common.Controller
             // Blocks while the queue is empty and ends only after complete() and the queue is
             // drained.
             foreach(var item in workItems.GetConsumingEnumerable()){
-                // Commands with no case here are dropped without a callback.
-                switch(item.cmdEn){
-                    case CommandEnum.ConnectManikin:
-                        this.doConnectManikin(item);
-                        break;
-                    case CommandEnum.SetupManikin:
-                        this.doSetupManikin(item);
-                        break;
-                    case CommandEnum.SetupMiniUsb:
-                        this.doSetupUsbDevices(item);
-                        break;
-                    case CommandEnum.UpdateHeartBeat:
-                        this.doUpdateHeartBeat(item); 
-                        break;
-                    case CommandEnum.CheckLaerdalTick:
-                        this.doCheckLaerdalTick(item);
-                        break;
-                    case CommandEnum.SyncDeviceData:
-                        this.doSyncDeviceData(item);
-                        break;
-                    case CommandEnum.Pause:
-                        this.doPause(item);
-                        break;
-                    case CommandEnum.Start:
-                        this.doStart(item);
-                        break;
-                    case CommandEnum.SendStatusString:
-                        this.doSendStatusString(item);
-                        break;
-                    case CommandEnum.SendServerVersion:
-                        this.doSendServerVersion(item);
-                        break;
-                    case CommandEnum.CheckConnection:
-                        this.doCheckConnection(item);
-                        break;
-                    case CommandEnum.UpdateServerData:
-                        this.doUpdateServerData(item);
-                        break;
-                    case CommandEnum.DisconnectAndClearManikin:
-                        this.doDisconnectAndClearManikin(item);
-                        break;
+                // A command that throws is logged, and the worker goes on with the next one.
+                try
+                {
+                    // Commands with no case here are dropped without a callback.
+                    switch(item.cmdEn){
+                        case CommandEnum.ConnectManikin:
+                            this.doConnectManikin(item);
+                            break;
+                        case CommandEnum.SetupManikin:
+                            this.doSetupManikin(item);
+                            break;
+                        case CommandEnum.SetupMiniUsb:
+                            this.doSetupUsbDevices(item);
+                            break;
+                        case CommandEnum.UpdateHeartBeat:
+                            this.doUpdateHeartBeat(item); 
+                            break;
+                        case CommandEnum.CheckLaerdalTick:
+                            this.doCheckLaerdalTick(item);
+                            break;
+                        case CommandEnum.SyncDeviceData:
+                            this.doSyncDeviceData(item);
+                            break;
+                        case CommandEnum.Pause:
+                            this.doPause(item);
+                            break;
+                        case CommandEnum.Start:
+                            this.doStart(item);
+                            break;
+                        case CommandEnum.SendStatusString:
+                            this.doSendStatusString(item);
+                            break;
+                        case CommandEnum.SendServerVersion:
+                            this.doSendServerVersion(item);
+                            break;
+                        case CommandEnum.CheckConnection:
+                            this.doCheckConnection(item);
+                            break;
+                        case CommandEnum.UpdateServerData:
+                            this.doUpdateServerData(item);
+                            break;
+                        case CommandEnum.DisconnectAndClearManikin:
+                            this.doDisconnectAndClearManikin(item);
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Instance().error("Command " + item.cmdEn + " failed", ex, 0, "doWork");
                 }
             }
-            // Reached only after the queue is completed; an exception in a command ends the thread
-            // without releasing the devices.
+            // Reached only after the queue is completed.
             Musbh.releaseDevices();
             Logger.Instance().info("Ending main thread");
         }

@@ -21,6 +21,8 @@ namespace Common.View
 
         private bool scrolling = true;
 
+        private bool closeRequested = false;
+
         [DllImport("user32.dll", SetLastError = true)]
 
         private static extern int GetWindowLong(System.IntPtr hwnd,int nIndex);
@@ -44,8 +46,8 @@ namespace Common.View
 
         protected override void OnClosing(CancelEventArgs e) {
             base.OnClosing(e);
-            // Always cancelled, so the user cannot close the window.
-            e.Cancel = true;
+            // Cancelled unless doClose asked for it, so the user cannot close the window.
+            e.Cancel = !closeRequested;
         }
 
         void window_Loaded(object sender, RoutedEventArgs e) 
@@ -59,7 +61,8 @@ namespace Common.View
 
         public void doClose(CancelEventArgs e) 
         {
-            base.OnClosing(e);
+            closeRequested = true;
+            Close();
         }
 
         public void addLog(LogEntry le) 

@@ -211,9 +211,8 @@ namespace Common.Model.LleapModel
                 bool skipDubblet = false;
                 for (int i = 1; i < 3; i++)
                 {
-                    // Only the two newest entries are compared, and each only once the list holds
-                    // more than i entries, so a message equal to the sole entry is still added.
-                    if (logEntries.Count() > i && logEntries[logEntries.Count() - i].msg == le.msg)
+                    // Only the two newest entries are compared, each once the list holds it.
+                    if (logEntries.Count() >= i && logEntries[logEntries.Count() - i].msg == le.msg)
                     {
                         logEntries[logEntries.Count() - i].repeated++;
                         skipDubblet = true;
