@@ -199,6 +199,7 @@ namespace NetDataLib
                     || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid);
             }
         }
+
         private static Serialization.DataPacketFormatter dataPacketFormatter = new Serialization.DataPacketFormatter();
         private static XmlSerializer mXmlAliveDataFormatter = new XmlSerializer(typeof(AliveData));
         private static XmlSerializer mXmlDataPacketFormatter = new XmlSerializer(typeof(DataPacket));
