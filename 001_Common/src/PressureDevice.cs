@@ -24,8 +24,7 @@ public class PressureDevice
             return;
         try
         {
-            IEnumerable<IUserDefinedVariable> variables;
-            variables = manikin.GetUserDefinedVariables();
+            IEnumerable<IUserDefinedVariable> variables = manikin.GetUserDefinedVariables();
             if (variables == null)
                 return;
 

@@ -40,8 +40,7 @@ public class Tracker
             return;
         try
         {
-            IEnumerable<IUserDefinedVariable> variables;
-            variables = manikin.GetUserDefinedVariables();
+            IEnumerable<IUserDefinedVariable> variables = manikin.GetUserDefinedVariables();
             if (variables == null)
                 return;
 

@@ -82,13 +82,10 @@ namespace Simbox.Client
 
 		public void Abort()
 		{
-			FileDownloader downloader = null;
 			// Moving the index to the end makes DownloadCallback ignore late callbacks and makes
 			// GetResults return the results collected so far.
 			currentTaskIndex = tasks.Count;
-			if (fileDownloader != null)
-				downloader = fileDownloader;
-			
+			FileDownloader downloader = fileDownloader;
 			if (downloader != null)
 				downloader.Abort();
 		}

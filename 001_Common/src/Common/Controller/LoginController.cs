@@ -46,7 +46,7 @@ namespace Common.Controller
 
         public bool Reconnect()
         {
-            return ConnectToServer(((LoginModel)loginModel).SelectedServerAddress) && CheckConnection();
+            return ConnectToServer(loginModel.SelectedServerAddress) && CheckConnection();
         }
 
         
@@ -68,7 +68,7 @@ namespace Common.Controller
                 {
                 case DialogResult.OK:
 
-                    string server = ((LoginModel)loginModel).SelectedServerAddress;
+                    string server = loginModel.SelectedServerAddress;
 
                     // An empty address only warns here; the connect attempt below still runs with
                     // it and reports its own failure.

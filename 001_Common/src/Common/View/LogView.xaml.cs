@@ -53,10 +53,10 @@ namespace Common.View
         void window_Loaded(object sender, RoutedEventArgs e) 
         {
             IntPtr hWnd = new WindowInteropHelper(this).Handle;
-            var MenuVariable = GetWindowLong(hWnd, GWL_STYLE);
+            var windowStyle = GetWindowLong(hWnd, GWL_STYLE);
             // Clearing WS_SYSMENU removes the title-bar close button; the native handle exists by
             // Loaded.
-            SetWindowLong(hWnd, GWL_STYLE, MenuVariable & ~WS_SYSMENU);
+            SetWindowLong(hWnd, GWL_STYLE, windowStyle & ~WS_SYSMENU);
         }
 
         public void doClose(CancelEventArgs e) 
