@@ -82,7 +82,7 @@ namespace Simbox.Client
 					}
 
 					// The timeout covers the wait for response headers here, and the wait for each
-					// read of the body in ResponseCallback and ReadCallback.
+					// read of the body in BeginRead.
 					ThreadPool.RegisterWaitForSingleObject(
 						request.BeginGetResponse(ResponseCallback, this).AsyncWaitHandle,
 						TimeoutCallback, // If async operation times out, this function is called
@@ -147,9 +147,7 @@ namespace Simbox.Client
 					content = new byte[8192];
 					contentPos = 0;
 					received = new MemoryStream();
-					ThreadPool.RegisterWaitForSingleObject(
-						responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this).AsyncWaitHandle,
-						TimeoutCallback, request, Timeout, true);
+					BeginRead();
 				}
 				catch (Exception e)
 				{
@@ -173,9 +171,7 @@ namespace Simbox.Client
 						// Keep reading
 						received.Write(content, 0, count);
 						contentPos += count;
-						ThreadPool.RegisterWaitForSingleObject(
-							responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this).AsyncWaitHandle,
-							TimeoutCallback, request, Timeout, true);
+						BeginRead();
 					}
 					else
 					{
@@ -208,6 +204,16 @@ namespace Simbox.Client
 					SendExceptionCallback(e, String.Format("Download of file '{0}' failed", task.url));
 				}
 			}
+		}
+
+		/// <summary>
+		/// Reads the next part of the body; a read that takes longer than Timeout ends the download.
+		/// </summary>
+		private void BeginRead()
+		{
+			ThreadPool.RegisterWaitForSingleObject(
+				responseStream.BeginRead(content, 0, NextReadSize(), ReadCallback, this).AsyncWaitHandle,
+				TimeoutCallback, request, Timeout, true);
 		}
 
 		private int NextReadSize()
